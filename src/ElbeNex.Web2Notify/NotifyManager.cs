@@ -19,8 +19,6 @@ namespace ElbeNex.Web2Notify
 		}
 		public static void Init(string ClassName)
 		{
-			_init = true;
-			
 			List<AvailablePlugin> plugins = ListNotifiers();
 			AvailablePlugin plugin = plugins.Where(p => p.ClassName == ClassName).FirstOrDefault();
 			
@@ -29,6 +27,8 @@ namespace ElbeNex.Web2Notify
 			} catch (Exception ex) {
 				throw new ArgumentException("ClassName could not be found", ex);
 			}
+			
+			_init = true;
 		}
 		
 		public static INotifier notifier {

@@ -10,14 +10,14 @@ namespace ElbeNex.Web2Notify
 			return typeof(T).IsAssignableFrom(objectType);
 		}
 	 
-		public override object ReadJson(JsonReader reader, Type objectType)
+		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{
 	                string value = reader.Value.ToString();
 			Enum ret = (Enum)Enum.Parse(typeof(T), value, true);
 			return ret;
 		}
 	 
-		public override void WriteJson(JsonWriter writer, object value)
+		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 		{
 			if (!(value is T))
 				throw new Exception("Unexpected value when converting enumeration.");
