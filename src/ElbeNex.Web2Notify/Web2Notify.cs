@@ -144,6 +144,8 @@ namespace ElbeNex.Web2Notify
 							RegisterNotification(req, request.QueryString["domain"]);
 							break;
 						case JsonRequest.eAction.RevokeReg:
+							RevokeRegistration(request.QueryString["domain"]);
+							responseString = "ElbeNex.Web2Notify.isRegistered = false;\n";
 							break;
 						case JsonRequest.eAction.Notify:
 							Notify(req, request.QueryString["domain"]);
@@ -222,6 +224,18 @@ namespace ElbeNex.Web2Notify
 				
 				if (a != null) {
 					NotifyManager.notifier.Notify(a.Handler, new NotifyDefintion(req.NotifyTitle, req.NotifyText, req.ClassName, req.IconPath));
+				}
+			}
+		}
+		
+		private void RevokeRegistration(string domain)
+		{
+			lock(apps) {
+				RegisteredApp a = apps.Where(l => l.Domain == domain).FirstOrDefault();
+				
+				if (a != null) {
+					NotifyManager.notifier.Revoke(a.Handler);
+					apps.Remove(a);
 				}
 			}
 		}

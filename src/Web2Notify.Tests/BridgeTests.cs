@@ -95,6 +95,15 @@ namespace ElbeNex.Web2Notify
 		}
 		
 		[Fact]
+		public void ScriptServesTheClient()
+		{
+			string script = new WebClient().DownloadString("http://localhost:9887/script/");
+			
+			Assert.Contains("ElbeNex.Web2Notify = {", script);
+			Assert.Contains("registerApp: function (appName, iconPath)", script);
+		}
+		
+		[Fact]
 		public void RegisterAppAnswersTheRegistration()
 		{
 			string answer = _program.RegisterApp("answer.test", "Answer App");
@@ -143,6 +152,17 @@ namespace ElbeNex.Web2Notify
 			Notify("stranger.test", "", "Stranger");
 			
 			AssertNotShown("Stranger");
+		}
+		
+		[Fact]
+		public void RevokeRegThenNotifyShowsNothing()
+		{
+			_program.RegisterApp("revoke.test", "Revoke App");
+			string answer = _program.Bridge("revoke.test", "{\"Action\":\"RevokeReg\"}");
+			Notify("revoke.test", "", "Revoked");
+			
+			Assert.Contains("ElbeNex.Web2Notify.isRegistered = false;", answer);
+			AssertNotShown("Revoked");
 		}
 		
 		[Fact]
