@@ -10,23 +10,29 @@ namespace ElbeNex.Web2Notify
 {
 	// Starts the program as Main does, from its output folder with the libnotify notifier as the saved choice,
 	// and watches the session bus for the notifications it sends
-	public class ProgramFixture {
+	public class ProgramFixture : IDisposable {
 		public readonly StringBuilder Bus = new StringBuilder();
+		private Process _monitor;
 		
 		public ProgramFixture()
 		{
 			Directory.SetCurrentDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../bin"));
 			Properties.Settings.Default.INotifierClassName = "ElbeNex.Web2Notify.LibNotifyNotifier";
 			
-			Process monitor = Process.Start(new ProcessStartInfo("dbus-monitor", "\"interface='org.freedesktop.Notifications',member='Notify'\"") {
+			_monitor = Process.Start(new ProcessStartInfo("dbus-monitor", "\"interface='org.freedesktop.Notifications',member='Notify'\"") {
 				UseShellExecute = false, RedirectStandardOutput = true
 			});
-			monitor.OutputDataReceived += (o, e) => { lock (Bus) Bus.AppendLine(e.Data); };
-			monitor.BeginOutputReadLine();
+			_monitor.OutputDataReceived += (o, e) => { lock (Bus) Bus.AppendLine(e.Data); };
+			_monitor.BeginOutputReadLine();
 			
 			new Thread(() => new Executable().init()) { IsBackground = true }.Start();
 			for (int i = 0; i < 100 && !(BusText().Contains("NameLost") && MarkerRegistered()); i++)
 				Thread.Sleep(100);
+		}
+		
+		public void Dispose()
+		{
+			_monitor.Kill();
 		}
 		
 		public string BusText()
