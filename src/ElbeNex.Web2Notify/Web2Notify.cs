@@ -245,17 +245,17 @@ namespace ElbeNex.Web2Notify
 			Window pluginSelect = new Window("Select notifier");
 			VBox vbox = new VBox(false, 5);
 			pluginSelect.Add(vbox);
-			vbox.BorderWidth = (uint)5;
+			vbox.BorderWidth = 5;
 			
 			Label warning = new Label("Please select a notifier");
-			vbox.PackStart(warning, true, false, (uint)5);
+			vbox.PackStart(warning, true, false, 5);
 			
 			ComboBox select = ComboBox.NewText();
 			List<AvailablePlugin> plugins = NotifyManager.ListNotifiers();
 			foreach(var item in plugins) {
 				select.AppendText(item.FriendlyName);
 			}
-			vbox.PackStart(select, true, true, (uint)5);
+			vbox.PackStart(select, true, true, 5);
 			
 			HBox actions = new HBox();
 			
@@ -287,7 +287,7 @@ namespace ElbeNex.Web2Notify
 				}
 			};
 			
-			actions.PackStart(accept, true, false, (uint)5);
+			actions.PackStart(accept, true, false, 5);
 			
 			Button cancel = Button.NewWithLabel("Cancel");
 			cancel.Clicked += (a, e) => {
@@ -298,9 +298,9 @@ namespace ElbeNex.Web2Notify
 					pluginSelect.Destroy();
 				}
 			};
-			actions.PackStart(cancel, true, false, (uint)5);
+			actions.PackStart(cancel, true, false, 5);
 			
-			vbox.PackStart(actions, true, false, (uint)5);
+			vbox.PackStart(actions, true, false, 5);
 			
 			pluginSelect.ShowAll();
 		}
