@@ -21,7 +21,7 @@ namespace ElbeNex.Web2Notify
 		Menu menu;
 		Thread thr;
 
-		private string[] prefixes = new string[3] { "http://localhost:9887/script/", "http://localhost:9887/script.js/", "http://localhost:9887/bridge/" };
+		private string[] prefixes = new string[] { "http://localhost:9887/script/", "http://localhost:9887/script.js/", "http://localhost:9887/bridge/" };
 		private bool isRunning = true;
 		private HttpListener listener;
 		private List<RegisteredApp> apps = new List<RegisteredApp>();
