@@ -13,8 +13,7 @@ namespace ElbeNex.Web2Notify
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{
 	                string value = reader.Value.ToString();
-			Enum ret = (Enum)Enum.Parse(typeof(T), value, true);
-			return ret;
+			return Enum.Parse(typeof(T), value, true);
 		}
 	 
 		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
